@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Core;
 using HotelBookingEngine;
 
@@ -18,7 +19,7 @@ namespace Example
             {
                 HotelCity city = new HotelCity().Load(Convert.ToInt32(args[1]), args.Length > 2 ? Convert.ToInt32(args[2]) : 0, args.Length > 3 ? Convert.ToInt32(args[3]) : 0);
                 Console.WriteLine(Common.Serialize<HotelCity>(city));
-                foreach (var property in typeof(HotelCity).GetProperties())
+                foreach (PropertyInfo property in typeof(HotelCity).GetProperties())
                 {
                     object value = property.GetValue(city);
                     if ((property.Name.EndsWith("Code") || property.Name.EndsWith("HC")) && !String.IsNullOrEmpty(value as string))
