@@ -42,7 +42,7 @@ namespace Tests
         [Fact]
         public void LoadMergesTheSupplierCodesOfEveryCityRow()
         {
-            Insert("City", new Dictionary<string, object> { ["GTCityId"] = 1, ["CityName"] = "Paris", ["CountryName"] = "France", ["HotelBeds"] = "A1" });
+            Insert("City", new Dictionary<string, object> { ["GTCityId"] = 1, ["CityName"] = "Paris", ["CountryName"] = "France", ["HotelBeds"] = "A1", ["W2M"] = "W12" });
             Insert("City", new Dictionary<string, object> { ["GTCityId"] = 1, ["CityName"] = "Paris 2", ["CountryName"] = "Elsewhere", ["HotelBeds"] = "B2" });
             Insert("City", new Dictionary<string, object> { ["GTCityId"] = 1, ["HotelBeds"] = "A1", ["W2M"] = "W1" });
 
@@ -52,7 +52,8 @@ namespace Tests
             Assert.Equal("Paris", city.CityName);
             Assert.Equal("France", city.CountryName);
             Assert.Equal("A1,B2", city.HotelBedsCode);
-            Assert.Equal("W1", city.W2MCode);
+            // W1 is part of W12 but is a code of its own.
+            Assert.Equal("W12,W1", city.W2MCode);
         }
 
         [Fact]
