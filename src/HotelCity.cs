@@ -20,13 +20,11 @@ namespace HotelBookingEngine
             HotelCity m = new HotelCity();
             try
             {
-                List<SqlParameter> p = new List<SqlParameter>();
-                DataSet ds = new DataSet();
                 // When HotelId is positive a second statement is appended, so the DataSet gets a
                 // second table of hotel-level supplier codes. Otherwise only one table comes back.
                 // A positive DestinationId widens the city match with OR, so several City rows can
                 // return and the loop below merges them.
-                ds = Dal.GetDatByDataSet(Dal.CommandType.Text, "Select * From City(nolock) Where GTCityId=" + pCityId.ToString() + (DestinationId > 0 ? " or DestinationId=" + DestinationId.ToString() : "") + (HotelId > 0 ? ";Select HotelBeds,W2M,TotalStay,YouTravel,Abreu,Miki,SerhsTourism,Travellanda,WHL,DOTW,ExtraNet,HotelsPro,ASA,TBO,Stuba,Olympia,AceRooms,RTS,Travco_MasterCodes,MagicRooms,SunHotels,RateHawk,Restel From HotelInfo Where GTHotelId=" + HotelId.ToString() + ";" : ""), null);
+                DataSet ds = Dal.GetDatByDataSet(Dal.CommandType.Text, "Select * From City(nolock) Where GTCityId=" + pCityId.ToString() + (DestinationId > 0 ? " or DestinationId=" + DestinationId.ToString() : "") + (HotelId > 0 ? ";Select HotelBeds,W2M,TotalStay,YouTravel,Abreu,Miki,SerhsTourism,Travellanda,WHL,DOTW,ExtraNet,HotelsPro,ASA,TBO,Stuba,Olympia,AceRooms,RTS,Travco_MasterCodes,MagicRooms,SunHotels,RateHawk,Restel From HotelInfo Where GTHotelId=" + HotelId.ToString() + ";" : ""), null);
                 // If the query returns no rows, Rows[0] throws. The catch below then logs the
                 // error and an empty HotelCity is returned.
                 DataTable dt = ds.Tables[0];
