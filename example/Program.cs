@@ -18,7 +18,7 @@ namespace Example
             if (args.Length > 1 && args[0] == "load")
             {
                 HotelCity city = new HotelCity().Load(Convert.ToInt32(args[1]), args.Length > 2 ? Convert.ToInt32(args[2]) : 0, args.Length > 3 ? Convert.ToInt32(args[3]) : 0);
-                Console.WriteLine(Common.Serialize<HotelCity>(city));
+                Console.WriteLine(Common.Serialize(city));
                 foreach (PropertyInfo property in typeof(HotelCity).GetProperties())
                 {
                     object value = property.GetValue(city);

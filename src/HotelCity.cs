@@ -460,7 +460,7 @@ namespace HotelBookingEngine
         /// </summary>
         public int UpdateCity()
         {
-            List<SqlParameter> paramList = new System.Collections.Generic.List<SqlParameter>();
+            List<SqlParameter> paramList = new List<SqlParameter>();
             // CityId is always sent as "0" and StateISOCode as NULL. The stored procedure works
             // from SupplierCityId and SupplierId, not from this object's CityId.
             paramList.Add(new SqlParameter("@CityId", "0"));
@@ -485,7 +485,7 @@ namespace HotelBookingEngine
         {
             // The full, unfiltered list is shared through WCFCache under "GTHotelList". It is
             // loaded once and reused by every later call.
-            List<HotelList> hList = (List<HotelList>)Core.WCFCache.Current["GTHotelList"];
+            List<HotelList> hList = (List<HotelList>)WCFCache.Current["GTHotelList"];
             try
             {
                 // An empty cached list counts as missing, so the table is queried again until at
@@ -526,8 +526,7 @@ namespace HotelBookingEngine
             }
             // Serialization runs outside the try block, so a failure here reaches the caller. Any
             // error inside the try leaves an empty list to serialize.
-            string result = Core.Common.Serialize<List<HotelList>>(hList);
-            return result;
+            return Common.Serialize(hList);
         }
     }
 }
