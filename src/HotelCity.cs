@@ -351,8 +351,8 @@ namespace HotelBookingEngine
 
         /// <summary>
         /// The HC properties hold one hotel's codes per supplier, filled only when Load gets a
-        /// HotelId. They share the comma-separated, substring-deduplicated format of the city
-        /// codes.
+        /// HotelId. They are comma-separated like the city codes, but a value is skipped when it is
+        /// part of the text already listed.
         /// </summary>
         [XmlIgnore]
         public string HotelBedsHC { get; set; }
